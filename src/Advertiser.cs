@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Net;
 using System.Threading.Tasks;
-using MeaMod.DNS.Model;
 using MeaMod.DNS.Multicast;
 using System.Linq;
 using UnityEngine;

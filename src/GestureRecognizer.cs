@@ -2,6 +2,23 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
+public enum GestureState
+{
+	Idle,
+	Tap,
+	Drag,
+	Move,
+	Zoom
+}
+
+/// <summary>
+/// Receives the gestures that GestureRecognizer finds.
+/// </summary>
+public interface IGestureEvent
+{
+	void OnGestureEvent(GestureState state, Vector2 value);
+}
+
 // This class handles both touch events on mobile and mouse events on desktop.
 // The move gesture control is using two fingers on mobile and the right button of the mouse.
 // Zooming can be done by spreading fingers (mobile) or using the scroll wheel (desktop).

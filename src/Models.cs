@@ -43,6 +43,13 @@ public class Lighting
     public List<ValmemexLight> LightSources { get; private set; } = new List<ValmemexLight>();
 }
 
+public enum ValmemexLightType
+{
+    point,
+    spot,
+    parallel
+}
+
 public class ValmemexLight
 {
     [JsonProperty(PropertyName = "name", NullValueHandling = NullValueHandling.Ignore)]

@@ -7,9 +7,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 
 using Cysharp.Threading.Tasks;
-using Cysharp.Threading.Tasks.Linq;
-
-using ELLELIA;
 
 using TMPro;
 
@@ -130,7 +127,7 @@ public class Viewer : MonoBehaviour
         State.advertiser = new Advertiser();
         State.advertiser.OnLoad += DoLoad;
 
-        foreach(var arg in Environment.GetCommandLineArgs())
+        foreach(var arg in System.Environment.GetCommandLineArgs())
         {
             if (arg.StartsWith("-valmemexLoad="))
             {

@@ -1,6 +1,27 @@
 using UnityEngine;
 
 /// <summary>
+///     The server that a share code is loaded from.
+/// </summary>
+public enum ServerKind
+{
+    Production,
+    Development,
+    Testing,
+    Local
+}
+
+/// <summary>
+///     A saved pose: world position and rotation, and local scale.
+/// </summary>
+public struct Transform_t
+{
+    public Vector3 position;
+    public Quaternion rotation;
+    public Vector3 scale;
+}
+
+/// <summary>
 ///     Keeps track of current state for loaded building information
 /// </summary>
 public class ViewerState
