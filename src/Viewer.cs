@@ -282,7 +282,7 @@ public class Viewer : MonoBehaviour
     {
         if (errorBox == null) return;
 
-        errorBox.GetComponentInChildren<TMP_Text>().text = error;
+        errorBox.GetComponentInChildren<TMP_Text>(true).text = error;
         errorBox.SetActive(true);
     }
 

@@ -165,6 +165,7 @@ namespace UnityEngine
         /// <summary>Awake and OnEnable for each behaviour of an active object that hasn't had them.</summary>
         internal static void Awaken(GameObject go)
         {
+            if (loadingScene != null) return;
             foreach (var g in go.SelfAndDescendants().Where(g => g.activeInHierarchy).ToList())
                 foreach (var mb in g.components.OfType<MonoBehaviour>().ToList())
                     if (!mb.awoken) Wake(mb);

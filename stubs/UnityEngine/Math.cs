@@ -131,8 +131,14 @@ namespace UnityEngine
                     ey = Mathf.Atan2(-2 * (x * z - w * y), 1 - 2 * (y * y + z * z));
                     ez = 0;
                 }
-                return new Vector3(Mathf.Repeat(ex * Mathf.Rad2Deg, 360), Mathf.Repeat(ey * Mathf.Rad2Deg, 360), Mathf.Repeat(ez * Mathf.Rad2Deg, 360));
+                return new Vector3(Degrees(ex), Degrees(ey), Degrees(ez));
             }
+        }
+
+        static float Degrees(float radians)
+        {
+            float d = Mathf.Repeat(radians * Mathf.Rad2Deg, 360);
+            return d > 359.999f ? 0 : d;
         }
 
         public static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);

@@ -1,0 +1,42 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using UnityEngine;
+
+/// <summary>Runs the example program as a user does, or drives the engine in this process.</summary>
+static class Host
+{
+    /// <summary>Starts the example with the arguments, types the commands, then quits; returns what it printed.</summary>
+    public static string Run(string[] args, params string[] commands)
+    {
+        var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, WorkingDirectory = AppContext.BaseDirectory };
+        start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Example.dll"));
+        foreach (var a in args) start.ArgumentList.Add(a);
+        start.Environment["XDG_DATA_HOME"] = TempFolder();
+        using var process = Process.Start(start);
+        var output = process.StandardOutput.ReadToEndAsync();
+        foreach (var c in commands) process.StandardInput.WriteLine(c);
+        process.StandardInput.WriteLine("quit");
+        if (!process.WaitForExit(60000)) process.Kill(true);
+        return output.Result;
+    }
+
+    /// <summary>The last scene print of an output.</summary>
+    public static string LastPrint(string output) => output[output.LastIndexOf("scene ")..];
+
+    public static string TempFolder()
+    {
+        var dir = Path.Combine(Path.GetTempPath(), "viewer-tests", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        return dir;
+    }
+
+    public static string Resource(string name) => Path.Combine(AppContext.BaseDirectory, "Resources", name);
+
+    /// <summary>An empty engine whose main thread is this one.</summary>
+    public static void Reset()
+    {
+        EngineHost.Reset();
+        Application.persistentDataPath = TempFolder();
+    }
+}
