@@ -159,11 +159,23 @@ namespace LibTessDotNet
                 if (a < angle) { angle = a; pi = i; }
             }
 
+            // Where bridges already meet at that vertex, join at the copy whose corner opens towards the hole.
+            for (int j = 0; j < outline.Count; j++)
+                if (Same(outline[j], outline[pi]) && LocallyInside(outline, j, m)) { pi = j; break; }
+
             var joined = outline.Take(pi + 1).ToList();
             joined.AddRange(hole.Skip(mi).Concat(hole.Take(mi + 1)));
             joined.Add(outline[pi]);
             joined.AddRange(outline.Skip(pi + 1));
             return joined;
+        }
+
+        bool LocallyInside(List<int> poly, int i, int m)
+        {
+            int n = poly.Count, prev = poly[(i + n - 1) % n], a = poly[i], next = poly[(i + 1) % n];
+            return Cross(prev, a, next) > 0
+                ? Cross(a, next, m) >= 0 && Cross(prev, a, m) >= 0
+                : Cross(a, next, m) >= 0 || Cross(prev, a, m) >= 0;
         }
 
         static bool InTriangle(double ax, double ay, double bx, double by, double cx, double cy, double x, double y)
