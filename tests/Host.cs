@@ -7,7 +7,10 @@ using UnityEngine;
 static class Host
 {
     /// <summary>Starts the example with the arguments, types the commands, then quits; returns what it printed.</summary>
-    public static string Run(string[] args, params string[] commands)
+    public static string Run(string[] args, params string[] commands) => Run(args, null, commands);
+
+    /// <summary>The same, doing something of the test's own while the example runs the commands.</summary>
+    public static string Run(string[] args, Action whileRunning, params string[] commands)
     {
         var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, WorkingDirectory = AppContext.BaseDirectory };
         start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Example.dll"));
@@ -16,6 +19,7 @@ static class Host
         using var process = Process.Start(start);
         var output = process.StandardOutput.ReadToEndAsync();
         foreach (var c in commands) process.StandardInput.WriteLine(c);
+        whileRunning?.Invoke();
         process.StandardInput.WriteLine("quit");
         if (!process.WaitForExit(60000)) process.Kill(true);
         return output.Result;
