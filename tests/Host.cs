@@ -1,7 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using UnityEngine;
+using Xunit;
 
 /// <summary>Runs the example program as a user does, or drives the engine in this process.</summary>
 static class Host
@@ -42,5 +44,17 @@ static class Host
     {
         EngineHost.Reset();
         Application.persistentDataPath = TempFolder();
+        Application.platform = RuntimePlatform.WindowsPlayer;
+    }
+
+    /// <summary>Runs frames until the task is done; its result.</summary>
+    public static T Await<T>(System.Threading.Tasks.Task<T> task)
+    {
+        for (var clock = Stopwatch.StartNew(); !task.IsCompleted; Thread.Sleep(1))
+        {
+            Assert.True(clock.ElapsedMilliseconds < 10000, "timed out");
+            EngineHost.Frame();
+        }
+        return task.Result;
     }
 }

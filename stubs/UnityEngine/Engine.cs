@@ -111,14 +111,6 @@ namespace UnityEngine
             behaviours.RemoveAll(b => b.destroyed);
         }
 
-        /// <summary>Runs frames until the condition holds or the game time runs out.</summary>
-        public static bool RunUntil(Func<bool> condition, float seconds = 10, float deltaTime = 1 / 60f)
-        {
-            for (float end = Time.time + seconds; !condition(); Frame(deltaTime))
-                if (Time.time > end) return false;
-            return true;
-        }
-
         internal static void Post(Action action) => Context.Post(_ => action(), null);
 
         /// <summary>A task that completes on the frame loop once the game time has passed.</summary>
