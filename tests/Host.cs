@@ -30,6 +30,9 @@ static class Host
     /// <summary>The last scene print of an output.</summary>
     public static string LastPrint(string output) => output[output.LastIndexOf("scene ")..];
 
+    /// <summary>Each scene print of an output, in order.</summary>
+    public static string[] Prints(string output) => output.Split("\nscene ")[1..];
+
     public static string TempFolder()
     {
         var dir = Path.Combine(Path.GetTempPath(), "viewer-tests", Guid.NewGuid().ToString("N"));
