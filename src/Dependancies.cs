@@ -33,8 +33,7 @@ public struct Vector5
 }
 
 /// <summary>
-/// Stores channels in 0..1 as built by the JSON converter. The Unity Color cast divides them by 255
-/// again.
+/// Stores channels in 0..1 as built by the JSON converter; the Unity Color cast keeps them.
 /// </summary>
 public struct Color4 : IEquatable<Color4>
 {
@@ -90,7 +89,7 @@ public struct Color4 : IEquatable<Color4>
 
     public static implicit operator UnityEngine.Color(Color4 col)
     {
-        return new UnityEngine.Color(col.R / 255f, col.G / 255f, col.B / 255f, col.A / 255f);
+        return new UnityEngine.Color(col.R, col.G, col.B, col.A);
     }
 }
 

@@ -82,7 +82,7 @@ class JsonColor4Converter : JsonConverter<Color4>
         if (reader.Value == null)
         {
             var c4 = serializer.Deserialize<Color4Proxy>(reader);
-            return new Color4(c4.r, c4.g, c4.b, c4.a);
+            return new Color4(c4.r / 255f, c4.g / 255f, c4.b / 255f, c4.a / 255f);
         }
         else
         {

@@ -20,5 +20,10 @@ public class RequestPermission : MonoBehaviour
 
     void Start()
     {
+        var callbacks = new PermissionCallbacks();
+        callbacks.PermissionDenied += PermissionCallbacks_PermissionDenied;
+        callbacks.PermissionGranted += PermissionCallbacks_PermissionGranted;
+        callbacks.PermissionDeniedAndDontAskAgain += PermissionCallbacks_PermissionDeniedAndDontAskAgain;
+        Permission.RequestUserPermission(Permission.FineLocation, callbacks);
     }
 }

@@ -8,8 +8,10 @@ public class ARTests
     [Fact]
     public void ModelIsPlacedOnTheFloorAndKeepsItsPoseBack()
     {
-        var prints = Host.Prints(Host.Run(new[] { "--ar", "-valmemexLoad=" + Host.Resource("example.json") }, "wait 1.5", "print",
-            "call Viewer SwitchToAR", "wait 0.3", "print", "touch 960 540", "touch", "print", "call InputManager SwitchToNormal", "wait 0.5", "print"));
+        var output = Host.Run(new[] { "--ar", "-valmemexLoad=" + Host.Resource("example.json") }, "wait 1.5", "print",
+            "call Viewer SwitchToAR", "wait 0.3", "print", "touch 960 540", "touch", "print", "call InputManager SwitchToNormal", "wait 0.5", "print");
+        var prints = Host.Prints(output);
+        Assert.Contains("android.permission.ACCESS_FINE_LOCATION PermissionCallbacks_PermissionGranted", output);
         Assert.Contains("  ARButton pos (0.00, 0.00, 0.00)", prints[0]);
         Assert.StartsWith("AR,", prints[1]);
         Assert.Contains("\nModel (inactive)", prints[1]);

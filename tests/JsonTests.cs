@@ -21,12 +21,14 @@ public class JsonTests
     static Color4 Colour(string json) => Config.Load("{ \"environment\": { \"lighting\": { \"ambientLight\": " + json + " } } }").Environment.Lighting.AmbientLight;
 
     [Fact]
-    public void ColourTextIsInvertedAlphaThenBlueGreenRed()
+    public void ColoursComeOutInZeroToOne()
     {
         Assert.Equal(new Color4(0, 0, 1, 1), Colour("\"$00FF0000\""));
         Assert.Equal(new Color4(1, 0, 0, 0), Colour("\"$FF0000FF\""));
         Assert.Equal(new Color4(1, 1, 1, 128 / 255f), Colour("\"$00FFFFFF_80\""));
         Assert.Equal(Color4.Black, Colour("\"red\""));
+        Assert.Equal(new Color4(1, 0, 0, 0.2f), Colour("{ \"r\": 255, \"g\": 0, \"b\": 0, \"a\": 51 }"));
+        Assert.Equal(new Color(0, 1, 0, 1), (Color)Colour("\"$0000FF00\""));
     }
 
     [Fact]
