@@ -9,10 +9,10 @@ using Xunit;
 static class Host
 {
     /// <summary>Starts the example with the arguments, types the commands, then quits; returns what it printed.</summary>
-    public static string Run(string[] args, params string[] commands) => Run(args, null, commands);
+    public static string Run(string[] args, params string[] commands) => Run(args, type => Array.ForEach(commands, type));
 
-    /// <summary>The same, doing something of the test's own while the example runs the commands.</summary>
-    public static string Run(string[] args, Action whileRunning, params string[] commands)
+    /// <summary>The same, the test typing the commands between things of its own.</summary>
+    public static string Run(string[] args, Action<Action<string>> session)
     {
         var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, WorkingDirectory = AppContext.BaseDirectory };
         start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Example.dll"));
@@ -20,8 +20,8 @@ static class Host
         start.Environment["XDG_DATA_HOME"] = TempFolder();
         using var process = Process.Start(start);
         var output = process.StandardOutput.ReadToEndAsync();
-        foreach (var c in commands) process.StandardInput.WriteLine(c);
-        whileRunning?.Invoke();
+        process.StandardInput.AutoFlush = true;
+        session(process.StandardInput.WriteLine);
         process.StandardInput.WriteLine("quit");
         if (!process.WaitForExit(60000)) process.Kill(true);
         return output.Result;

@@ -39,9 +39,11 @@ public class NetworkTests
         using (var gzip = new GZipStream(zipped, CompressionLevel.Fastest, true)) gzip.Write(Encoding.UTF8.GetBytes("{ \"properties\": { \"requiredPaks\": [] }, \"material_map\": [], \"wireframe\": [ { \"id\": \"Z\", \"type\": \"Slab\", \"meshes\": [ { \"faces\": [ { \"texture\": \"S\", \"normal\": [0, 1, 0], \"points\": [ [ [0, 0, 0], [0, 0, 2000], [2000, 0, 0] ] ] } ] } ] } ] }"));
         string answers = "";
         HttpStatusCode plain = 0, compressed = 0;
-        var output = Host.Run(new string[0], () =>
+        var output = Host.Run(new string[0], type =>
         {
             plain = Send(HttpMethod.Post, "jsonContent", Json(model));
+            type("wait 1");
+            type("print");
             using var mdns = MeaMod.DNS.Multicast.ServiceDiscovery.Loopback();
             mdns.AnswerReceived += (s, e) => answers += string.Join("\n", e.Message.Answers.Concat(e.Message.AdditionalRecords));
             mdns.SendQuery("_rpsviewer._tcp.local", type: DnsType.PTR);
@@ -49,7 +51,9 @@ public class NetworkTests
             var gzipped = Json(zipped.ToArray());
             gzipped.Headers.ContentEncoding.Add("gzip");
             compressed = Send(HttpMethod.Post, "jsonContent", gzipped);
-        }, "wait 1.5", "print", "wait 2.5", "print");
+            type("wait 1");
+            type("print");
+        });
         Assert.Equal((HttpStatusCode.OK, HttpStatusCode.OK), (plain, compressed));
         Assert.Contains("  W1 (Wall) pos (-3.00, 0.00, -2.00)\n    mesh 8 vertices", output[..output.LastIndexOf("scene ")]);
         Assert.Contains("\n  Z (Slab) pos (-1.00, 0.00, -1.00) scale (-1.00, 1.00, 1.00)\n    mesh 3 vertices", Host.LastPrint(output));
@@ -63,12 +67,14 @@ public class NetworkTests
     {
         var body = File.ReadAllBytes(Host.Resource("example.json"));
         var codes = new HttpStatusCode[3];
-        var print = Host.LastPrint(Host.Run(new string[0], () =>
+        var print = Host.LastPrint(Host.Run(new string[0], type =>
         {
             codes[0] = Send(HttpMethod.Get, "jsonContent");
             codes[1] = Send(HttpMethod.Post, "model", Json(body));
             codes[2] = Send(HttpMethod.Post, "jsonContent", Json(body, "text/plain"));
-        }, "wait 1", "print"));
+            type("wait 1");
+            type("print");
+        }));
         Assert.All(codes, c => Assert.Equal(HttpStatusCode.BadRequest, c));
         Assert.Contains("Model [Model] pos (0.00, 0.00, 0.00)\n", print);
         Assert.Contains("  CodeBox pos", print);
