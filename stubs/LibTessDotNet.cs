@@ -35,9 +35,7 @@ namespace LibTessDotNet
         double[] px, py;
 
         public ContourVertex[] Vertices { get; private set; } = new ContourVertex[0];
-        public int VertexCount => Vertices.Length;
         public int[] Elements { get; private set; } = new int[0];
-        public int ElementCount => Elements.Length / 3;
 
         public void AddContour(ContourVertex[] vertices, ContourOrientation forceOrientation = ContourOrientation.Original) =>
             contours.Add(vertices);

@@ -18,7 +18,7 @@ public class LightingTests
         return handler;
     }
 
-    static void AssertAngles(Vector3 expected, Quaternion actual) => Assert.True(Quaternion.Euler(expected) == actual, $"{expected} != {actual.eulerAngles}");
+    static void AssertAngles(Vector3 expected, Quaternion actual) => Assert.True(Quaternion.Euler(expected.x, expected.y, expected.z) == actual, $"{expected} != {actual.eulerAngles}");
 
     [Fact]
     public void ConfiguredLightsReplaceTheOnesBefore()

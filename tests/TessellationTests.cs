@@ -21,7 +21,7 @@ public class TessellationTests
         Host.Reset();
         var root = new GameObject("Model");
         new ModelGenerator().GenerateModel(root, model, new MaterialGenerator());
-        return root.transform.GetChild(0).GetComponent<MeshFilter>().mesh;
+        return root.GetComponentInChildren<MeshFilter>().mesh;
     }
 
     static float Area(Vector3 a, Vector3 b, Vector3 c) => Vector3.Cross(b - a, c - a).magnitude / 2;

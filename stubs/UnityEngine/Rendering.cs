@@ -152,10 +152,8 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value) => floats[name] = value;
         public void SetInt(string name, int value) => floats[name] = value;
-        public float GetFloat(string name) => floats.TryGetValue(name, out var v) ? v : 0;
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
         public void DisableKeyword(string keyword) => keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
     }
 }
 

@@ -13,10 +13,7 @@ namespace UnityEngine.UI
 {
     public class Button : MonoBehaviour { }
 
-    public class Toggle : MonoBehaviour
-    {
-        public bool isOn;
-    }
+    public class Toggle : MonoBehaviour { }
 
     public class Slider : MonoBehaviour
     {
