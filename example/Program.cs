@@ -181,6 +181,8 @@ public static class Program
     static GameObject Find(string name) =>
         EngineHost.Roots().SelectMany(Tree).FirstOrDefault(g => g.name == name) ?? throw new ArgumentException("no object named " + name);
 
+    static IEnumerable<Component> Components(GameObject go) => go.GetComponentsInChildren<Component>(true).Where(c => c.gameObject == go);
+
     static float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);
 
     /// <summary>Runs one typed command; false to quit.</summary>
@@ -226,7 +228,7 @@ public static class Program
     /// <summary>A button's click: the public method of a component of the object.</summary>
     static void Call(GameObject go, string method, string[] args)
     {
-        foreach (var c in go.GetComponentsInChildren<Component>(true).Where(c => c.gameObject == go))
+        foreach (var c in Components(go))
         {
             var m = c.GetType().GetMethods().FirstOrDefault(m => m.Name == method && m.GetParameters().Length == args.Length);
             if (m == null) continue;
@@ -239,7 +241,7 @@ public static class Program
     /// <summary>An Inspector value: a public field or property of a component, then OnValidate.</summary>
     static void SetValue(GameObject go, string name, string value)
     {
-        foreach (var c in go.GetComponentsInChildren<Component>(true).Where(c => c.gameObject == go))
+        foreach (var c in Components(go))
         {
             var f = c.GetType().GetField(name);
             var p = c.GetType().GetProperty(name);
@@ -271,7 +273,7 @@ public static class Program
         Console.WriteLine($"{indent}{go.name}{(go.tag == "Untagged" ? "" : $" [{go.tag}]")} pos {t.position}" +
             (t.rotation == Quaternion.identity ? "" : $" rot {t.eulerAngles}") + (t.localScale == Vector3.one ? "" : $" scale {t.localScale}"));
         indent += "  ";
-        foreach (var c in go.GetComponentsInChildren<Component>(true).Where(c => c.gameObject == go))
+        foreach (var c in Components(go))
             switch (c)
             {
                 case Light l:

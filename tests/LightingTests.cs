@@ -31,7 +31,7 @@ public class LightingTests
         EngineHost.Frame();
         handler.SetSceneLighting(lighting);
         EngineHost.Frame();
-        var lights = handler.GetComponentsInChildren<Light>();
+        var lights = handler.gameObject.GetComponentsInChildren<Light>();
         Assert.Equal(2, lights.Length);
         Assert.Equal((LightType.Point, new Color(1, 1, 0, 1), 5f, new Vector3(-1, 2, 3)), (lights[0].type, lights[0].color, lights[0].range, lights[0].transform.position));
         Assert.Equal((LightType.Spot, new Color(0, 0, 1, 1), 40f, 20f), (lights[1].type, lights[1].color, lights[1].spotAngle, lights[1].innerSpotAngle));
@@ -40,7 +40,7 @@ public class LightingTests
 
         handler.SetSceneLighting(Config.Load("{}").Environment.Lighting);
         EngineHost.Frame();
-        var light = Assert.Single(handler.GetComponentsInChildren<Light>());
+        var light = Assert.Single(handler.gameObject.GetComponentsInChildren<Light>());
         Assert.Equal((LightType.Directional, Color.white), (light.type, light.color));
         AssertAngles(new Vector3(90, 0, 0), light.transform.rotation);
         Assert.Equal(LightType.Spot, new LightingParameters(new ValmemexLight { Type = (ValmemexLightType)7 }).type);

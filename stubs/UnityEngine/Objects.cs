@@ -42,9 +42,6 @@ namespace UnityEngine
             EngineHost.Awaken(go);
             return (T)(Object)go;
         }
-
-        public static T Instantiate<T>(T original) where T : Object =>
-            Instantiate(original, ((GameObject)(Object)original).transform.position, ((GameObject)(Object)original).transform.rotation);
     }
 
     public sealed class GameObject : Object
@@ -149,11 +146,8 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
-        public string tag => gameObject.tag;
         public override string name { get => gameObject.name; set => gameObject.name = value; }
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
-        public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
     }
 
     public class Transform : Component, IEnumerable
