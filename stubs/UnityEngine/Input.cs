@@ -10,7 +10,6 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId;
         public Vector2 position;
         public TouchPhase phase;
     }
@@ -88,9 +87,9 @@ namespace UnityEngine
             var next = new List<Touch>();
             for (int i = 0; i < System.Math.Max(live.Count, fingers.Count); i++)
             {
-                if (i >= fingers.Count) next.Add(new Touch { fingerId = i, position = live[i].position, phase = TouchPhase.Ended });
-                else if (i >= live.Count) next.Add(new Touch { fingerId = i, position = fingers[i], phase = TouchPhase.Began });
-                else next.Add(new Touch { fingerId = i, position = fingers[i], phase = live[i].position == fingers[i] ? TouchPhase.Stationary : TouchPhase.Moved });
+                if (i >= fingers.Count) next.Add(new Touch { position = live[i].position, phase = TouchPhase.Ended });
+                else if (i >= live.Count) next.Add(new Touch { position = fingers[i], phase = TouchPhase.Began });
+                else next.Add(new Touch { position = fingers[i], phase = live[i].position == fingers[i] ? TouchPhase.Stationary : TouchPhase.Moved });
             }
             touches = next;
         }

@@ -39,10 +39,7 @@ namespace UnityEngine.EventSystems
         public Vector2 position { get; set; }
     }
 
-    public struct RaycastResult
-    {
-        public Rect area;
-    }
+    public struct RaycastResult { }
 
     public class EventSystem : MonoBehaviour
     {
@@ -56,7 +53,7 @@ namespace UnityEngine.EventSystems
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
-            raycastResults.AddRange(uiAreas.Where(a => a.Contains(eventData.position)).Select(a => new RaycastResult { area = a }));
+            raycastResults.AddRange(uiAreas.Where(a => a.Contains(eventData.position)).Select(a => new RaycastResult()));
         }
     }
 }
