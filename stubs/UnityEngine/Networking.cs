@@ -52,7 +52,6 @@ namespace UnityEngine.Networking
     public class DownloadHandler
     {
         internal byte[] bytes = new byte[0];
-        public byte[] data => bytes;
         public string text => Encoding.UTF8.GetString(bytes);
         public Unity.Collections.NativeArray<byte>.ReadOnly nativeData => new Unity.Collections.NativeArray<byte>.ReadOnly { items = bytes };
     }
