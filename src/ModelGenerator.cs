@@ -16,11 +16,17 @@ public class ModelGenerator
     private void GenerateModelItem(GameObject gameObject, MaterialGenerator materials,
         JsonModelConverter.Wireframe item)
     {
-        // Adds a renderer and filter for every mesh on the same object.
+        // An object holds one renderer and filter, so each mesh after the first goes on a child.
         foreach (var mesh in item.meshes)
         {
-            var renderer = gameObject.AddComponent<MeshRenderer>();
-            var meshFilter = gameObject.AddComponent<MeshFilter>();
+            var meshObject = gameObject;
+            if (gameObject.GetComponent<MeshFilter>() != null)
+            {
+                meshObject = new GameObject(mesh.name ?? gameObject.name);
+                meshObject.transform.SetParent(gameObject.transform, false);
+            }
+            var renderer = meshObject.AddComponent<MeshRenderer>();
+            var meshFilter = meshObject.AddComponent<MeshFilter>();
             var m = new Mesh();
             meshFilter.mesh = m;
             var meshComponentFaces = new List<Vector3>();
@@ -48,7 +54,7 @@ public class ModelGenerator
                     {
                         if (facePoints.Count == 3)
                         {
-                            // precalculate per-face normals
+                            // precalculate per-face normals, converted like the positions
                             var v0 = (Vector3) facePoints[0];
                             var v1 = (Vector3) facePoints[1];
                             var v2 = (Vector3) facePoints[2];
@@ -59,7 +65,7 @@ public class ModelGenerator
                                 var shapePoint = ((Vector3) shapePoint5).ToUnity();
                                 UpdateCentre(shapePoint);
                                 meshComponentFaces.Add(shapePoint);
-                                meshComponentNormals.Add(faceNormal);
+                                meshComponentNormals.Add(faceNormal.ToLH());
                                 meshComponentUVs.Add(new Vector2(shapePoint5.u, shapePoint5.v));
                                 // Vertices are not shared, so each index is just the next vertex
                                 // number.
@@ -177,6 +183,7 @@ public class ModelGenerator
             {
                 obj.layer = LayerMask.NameToLayer("Outside");
             }
+            foreach (Transform child in obj.transform) child.gameObject.layer = obj.layer;
         }
 
         MirrorObject(rootObject);
@@ -204,9 +211,9 @@ public class ModelGenerator
         obj.transform.localScale = scale;
 
         // Midpoint of the bounds; for example x from 0 to 10 gives 5. Height is dropped so the
-        // model stays at y = 0.
+        // model stays at y = 0. The mirrored x scale already negates x, so only z is negated.
         var c = (vMax - vMin) / 2.0f + vMin;
 
-        obj.transform.position = new Vector3(c.x, 0, c.z);
+        obj.transform.position = new Vector3(c.x, 0, -c.z);
     }
 }

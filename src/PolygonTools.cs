@@ -27,7 +27,9 @@ class PolygonTools
         foreach (var point in points)
         {
             var distance = plane.GetDistanceToPoint(point);
-            if (distance != 0)
+            // Allows a tenth of a model unit for float rounding, which leaves small distances on
+            // planes that are not along an axis.
+            if (System.Math.Abs(distance) > 0.1f)
             {
                 return false;
             }

@@ -19,7 +19,7 @@ public class ARTests
         Assert.Contains("\nModel [Model] pos (0.00, 0.00, 1.50) scale (0.08, 0.08, 0.08)", prints[2]);
         Assert.Contains("  AR Default Plane(Clone) (inactive)", prints[2]);
         Assert.StartsWith("Viewer,", prints[3]);
-        Assert.Contains("\nModel [Model] pos (-3.00, 0.00, -2.00) scale (-1.00, 1.00, 1.00)\n  F1 (Floor)", prints[3]);
+        Assert.Contains("\nModel [Model] pos (-3.00, 0.00, 2.00) scale (-1.00, 1.00, 1.00)\n  F1 (Floor)", prints[3]);
         Assert.Contains("Main Camera [MainCamera] pos (0.00, 4.00, -16.00) rot (14.04, 0.00, 0.00)", prints[3]);
         Assert.Contains("  SpawnableLight(Clone)", prints[3]);
     }

@@ -22,7 +22,7 @@ public class CodeTests : IDisposable
     public void CodeTypedInTheDialogLoadsThatModel()
     {
         var print = Host.LastPrint(Host.Run(new string[0], "wait 0.5", "type CodeInput l:demo", "call CodeBox EnterClicked", "wait 3", "print"));
-        Assert.Contains("  W1 (Wall) pos (-3.00, 0.00, -2.00)\n    mesh 8 vertices", print);
+        Assert.Contains("  W1 (Wall) pos (-3.00, 0.00, 2.00)\n    mesh 8 vertices", print);
         Assert.Contains("  CodeBox (inactive)", print);
         Assert.Contains("  ButtonBlocker (inactive)", print);
         Assert.Contains("  LoadingDialog (inactive)", print);
@@ -40,7 +40,7 @@ public class CodeTests : IDisposable
     public void DemoBuildsTheExampleModel()
     {
         var print = Host.LastPrint(Host.Run(new string[0], "wait 0.5", "call CodeBox DemoClicked", "wait 3", "print"));
-        Assert.Contains("  W2 (Wall) pos (-3.00, 0.00, -2.00)\n    mesh 18 vertices", print);
+        Assert.Contains("  W2 (Wall) pos (-3.00, 0.00, 2.00)\n    mesh 18 vertices", print);
         Assert.Contains("  CodeBox (inactive)", print);
     }
 

@@ -17,9 +17,9 @@ public class ModelFileTests
     {
         var print = Host.LastPrint(Host.Run(new[] { "-valmemexLoad=" + Host.Resource("example.json") }, "wait 2", "print"));
         Assert.Contains("Main Camera [MainCamera] pos (0.00, 4.00, -16.00) rot (14.04, 0.00, 0.00)", print);
-        Assert.Contains("Model [Model] pos (-3.00, 0.00, -2.00) scale (-1.00, 1.00, 1.00)", print);
-        Assert.Contains("  W1 (Wall) pos (-3.00, 0.00, -2.00)\n    mesh 8 vertices\n      submesh 0: 8 triangles, material Wall", print);
-        Assert.Contains("  W2 (Wall) pos (-3.00, 0.00, -2.00)\n    mesh 18 vertices\n      submesh 0: 6 triangles, material Wall", print);
+        Assert.Contains("Model [Model] pos (-3.00, 0.00, 2.00) scale (-1.00, 1.00, 1.00)", print);
+        Assert.Contains("  W1 (Wall) pos (-3.00, 0.00, 2.00)\n    mesh 8 vertices\n      submesh 0: 8 triangles, material Wall", print);
+        Assert.Contains("  W2 (Wall) pos (-3.00, 0.00, 2.00)\n    mesh 18 vertices\n      submesh 0: 6 triangles, material Wall", print);
         Assert.Contains("  SpawnableLight(Clone) pos (0.00, 0.00, 0.00) rot (90.00, 0.00, 0.00)\n    light Directional", print);
         Assert.DoesNotContain("StartupLight", print);
         Assert.Contains("  LoadingDialog (inactive)", print);

@@ -55,8 +55,8 @@ public class NetworkTests
             type("print");
         });
         Assert.Equal((HttpStatusCode.OK, HttpStatusCode.OK), (plain, compressed));
-        Assert.Contains("  W1 (Wall) pos (-3.00, 0.00, -2.00)\n    mesh 8 vertices", output[..output.LastIndexOf("scene ")]);
-        Assert.Contains("\n  Z (Slab) pos (-1.00, 0.00, -1.00) scale (-1.00, 1.00, 1.00)\n    mesh 3 vertices", Host.LastPrint(output));
+        Assert.Contains("  W1 (Wall) pos (-3.00, 0.00, 2.00)\n    mesh 8 vertices", output[..output.LastIndexOf("scene ")]);
+        Assert.Contains("\n  Z (Slab) pos (-1.00, 0.00, 1.00) scale (-1.00, 1.00, 1.00)\n    mesh 3 vertices", Host.LastPrint(output));
         Assert.Contains("_rpsviewer._tcp.local IN PTR ", answers);
         Assert.Contains(" IN SRV 0 0 9649 ", answers);
         Assert.Contains("Version=1.0", answers);

@@ -76,4 +76,25 @@ public class TessellationTests
         Assert.Equal(3, mesh.vertices.Length);
         Assert.Single(mesh.GetTriangles(0).Chunk(3));
     }
+
+    [Fact]
+    public void EveryMeshOfAnItemIsBuiltWithItsNormalsConverted()
+    {
+        var model = Model(new Face { texture = "Wall", normal = Vector3.zero, points = new List<List<Vector5>> { Ring(0, 0, 1000, 0, 0, 1000) } });
+        model.wireframe[0].meshes.Add(new JsonModelConverter.Mesh { name = "N", faces = new List<Face> { new Face { texture = "Wall", normal = new Vector3(0, 0, 1), points = new List<List<Vector5>> { Ring(0, 0, 1000, 0, 0, 1000) } } } });
+        Build(model);
+        var meshes = GameObject.Find("Model").GetComponentsInChildren<MeshFilter>();
+        Assert.Equal(2, meshes.Length);
+        Assert.All(meshes.SelectMany(m => m.mesh.normals), n => Assert.Equal(new Vector3(0, 0, -1), n));
+    }
+
+    [Fact]
+    public void PolygonOnATiltedPlaneIsPlanar()
+    {
+        var points = new List<Vector5> { new Vector5(1000, 2000, 7000, 0, 0), new Vector5(5000, 1000, 4000, 0, 0), new Vector5(3000, 6000, 1000, 0, 0), new Vector5(2000, 2000, 6000, 0, 0) };
+        Assert.True(PolygonTools.CheckPoly(points));
+        Assert.True(PolygonTools.CheckPoly(points, new Vector3(1, 1, 1)));
+        points.Add(new Vector5(2000, 2000, 6010, 0, 0));
+        Assert.False(PolygonTools.CheckPoly(points));
+    }
 }

@@ -81,6 +81,12 @@ namespace UnityEngine
 
         public Component AddComponent(Type type)
         {
+            // As in Unity, an object holds one mesh filter and one renderer.
+            if ((type == typeof(MeshFilter) && GetComponent<MeshFilter>() != null) || (typeof(Renderer).IsAssignableFrom(type) && GetComponent<Renderer>() != null))
+            {
+                Debug.LogError($"Can't add component '{type.Name}' to {name} because such a component is already added to the game object!");
+                return null;
+            }
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;
             components.Add(c);
