@@ -103,6 +103,7 @@ internal class AssetLoader
         }
         if (uwr != null)
         {
+            using var request = uwr;
             var operation = uwr.SendWebRequest();
             // The request is polled each frame through UniTask so the main thread is not blocked.
             while (!operation.isDone)
@@ -189,9 +190,10 @@ internal class AssetLoader
                 }
             }
         }
-        // A failed lookup is not cached, so the next call searches again.
+        // A failed lookup is not cached, so the next call searches again. An overlapping call
+        // for the same name may have cached it meanwhile.
         if (asset != null)
-            _assetCache.Add(assetName, asset);
+            _assetCache[assetName] = asset;
         return asset;
     }
 

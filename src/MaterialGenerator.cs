@@ -15,8 +15,7 @@ public class MaterialGenerator
     private static readonly Dictionary<string, Material> _materials = new Dictionary<string, Material>();
 
     /// <summary>
-    /// Per-instance cache of loaded asset materials. Add throws if a name repeats, including a
-    /// duplicate in model.materials.
+    /// Per-instance cache of loaded asset materials; a repeated name replaces the entry.
     /// </summary>
     private readonly Dictionary<string, Material> _baseMaterials = new Dictionary<string, Material>();
 
@@ -40,7 +39,7 @@ public class MaterialGenerator
 
                 if (baseMaterial != null)
                 {
-                    _baseMaterials.Add(materialName, baseMaterial);
+                    _baseMaterials[materialName] = baseMaterial;
                 }
                 else
                 {

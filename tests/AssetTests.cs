@@ -28,7 +28,7 @@ public class AssetTests : IDisposable
         Serve("paks/3/mats.bundle.mat.Windows", "Assets/Resin/BlueResin.mat\nAssets/Base/Brick.mat\nAssets/Base/GlazingClear.mat\n");
         Serve("paks/3/mats.bundle.mat.Windows.hash", "0123456789abcdef0123456789abcdef");
         string Triangle(string slot) => $"{{ \"texture\": \"{slot}\", \"normal\": [0,0,0], \"points\": [ [ [0,0,0], [1000,0,0], [0,1000,0] ] ] }}";
-        var model = Serve("model.json", "{ \"properties\": { \"requiredPaks\": [ { \"assetClass\": \"http://localhost:59890/paks/Mats.bundle\", \"assetVersion\": 3 } ] }, \"material_map\": [" +
+        var model = Serve("model.json", "{ \"properties\": { \"requiredPaks\": [ { \"assetClass\": \"http://localhost:59890/paks/Mats.bundle\", \"assetVersion\": 3 } ] }, \"materials\": [ \"Brick\", \"Brick\" ], \"material_map\": [" +
             "{ \"slot\": \"R\", \"resin\": \"BlueResin\", \"rgb\": { \"r\": 0, \"g\": 0, \"b\": 255, \"a\": 255 } }," +
             "{ \"slot\": \"B\", \"material\": \"Brick\", \"rgb\": { \"r\": 0, \"g\": 255, \"b\": 255, \"a\": 255 }, \"tint\": 128 }," +
             "{ \"slot\": \"T\", \"rgb\": { \"r\": 255, \"g\": 0, \"b\": 0, \"a\": 100 } }, { \"slot\": \"G\", \"material\": \"GlazingClear\" }, { \"slot\": \"M\", \"material\": \"Missing\" } ]," +
@@ -61,12 +61,15 @@ public class AssetTests : IDisposable
     public void InternalAndExternalNamesFallBackToTheBaseName()
     {
         Host.Reset();
-        Serve("names/1/n.mat.Windows", "Assets/Wood.mat\nAssets/Stone-Internal.mat");
+        Serve("names/1/n.mat.Windows", "Assets/Wood.mat\nAssets/Stone-Internal.mat\nAssets/Tile.mat");
         Assert.True(Host.Await(AssetLoader.LoadUnityAssetBundle("http://localhost:59890/names/N", 1)));
         Assert.Equal("Wood", Host.Await(AssetLoader.GetUnityAsset<Material>("Wood-Internal")).name);
         Assert.Equal("Wood", Host.Await(AssetLoader.GetUnityAsset<Material>("Wood-External")).name);
         Assert.Equal("Stone-Internal", Host.Await(AssetLoader.GetUnityAsset<Material>("Stone-Internal")).name);
         Assert.Null(Host.Await(AssetLoader.GetUnityAsset<Material>("Wood-Outside")));
+        var first = AssetLoader.GetUnityAsset<Material>("Tile");
+        Assert.Equal("Tile", Host.Await(AssetLoader.GetUnityAsset<Material>("Tile")).name);
+        Assert.Equal("Tile", Host.Await(first).name);
     }
 
     [Fact]
