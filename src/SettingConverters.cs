@@ -16,15 +16,14 @@ using System.Text.RegularExpressions;
 class LaxPropertyNameMatchingConverter : JsonConverter
 {
 	/// <summary>
-	/// Property maps are built once for each type and reused. The key is Type.Name, not the full
-	/// name.
+	/// Property maps are built once for each type and reused.
 	/// </summary>
-	private readonly Dictionary<string, Dictionary<string, PropertyInfo>> _classCache = new Dictionary<string, Dictionary<string, PropertyInfo>>();
+	private readonly Dictionary<Type, Dictionary<string, PropertyInfo>> _classCache = new Dictionary<Type, Dictionary<string, PropertyInfo>>();
 
 	public override bool CanConvert(Type objectType)
 	{
-		// Every non-System class is taken, including the Unity types that reach it.
-		return objectType.IsClass && !objectType.FullName.StartsWith("System.");
+		// Every non-System class is taken, including the Unity types that reach it, but not arrays.
+		return objectType.IsClass && !objectType.IsArray && !objectType.FullName.StartsWith("System.");
 	}
 
 	public override bool CanWrite
@@ -39,10 +38,10 @@ class LaxPropertyNameMatchingConverter : JsonConverter
 		// JSON keep their constructor defaults.
 		object instance = objectType.GetConstructor(System.Type.EmptyTypes)?.Invoke(null);
 
-		if (_classCache.ContainsKey(objectType.Name))
+		if (_classCache.ContainsKey(objectType))
         {
 			JObject jo = JObject.Load(reader);
-			Dictionary<string, PropertyInfo> nMap = _classCache[objectType.Name];
+			Dictionary<string, PropertyInfo> nMap = _classCache[objectType];
 			foreach (JProperty jp in jo.Properties())
 			{
 				// Unknown keys are skipped silently.
@@ -63,8 +62,8 @@ class LaxPropertyNameMatchingConverter : JsonConverter
 			{
 				JsonPropertyAttribute jsonProperty = property.GetCustomAttribute<JsonPropertyAttribute>();
 				JsonIgnoreAttribute jsonIgnore = property.GetCustomAttribute<JsonIgnoreAttribute>();
-				// A property is mapped only if it is not [JsonIgnore] and has a setter. The
-				// JsonProperty name is preferred over the member name.
+				// A property is mapped only if it is not [JsonIgnore] and has a setter. A JsonProperty
+				// name is preferred over the member name.
 				if (jsonIgnore == null)
 				{
 					if (property.SetMethod != null)
@@ -72,7 +71,7 @@ class LaxPropertyNameMatchingConverter : JsonConverter
 						if (jsonProperty != null || property.GetMethod != null)
 						{
 							string jpname = property.Name;
-							if (jsonProperty != null)
+							if (jsonProperty?.PropertyName != null)
 							{
 								jpname = jsonProperty.PropertyName;
 							}
@@ -83,7 +82,7 @@ class LaxPropertyNameMatchingConverter : JsonConverter
 					}
 				}
 			}
-			_classCache.Add(objectType.Name, nMap);
+			_classCache.Add(objectType, nMap);
 
 			JObject jo = JObject.Load(reader);
 			foreach (JProperty jp in jo.Properties())

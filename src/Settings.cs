@@ -38,8 +38,8 @@ public class ValmemexJsonSerializerSettings : JsonSerializerSettings
     public new IList<JsonConverter> Converters
     {
         get { return base.Converters; }
-        // A list assigned from outside is appended after the built-in converters and never
-        // replaces them.
+        // A list assigned from outside goes before the built-in converters and never replaces
+        // them.
         set { SetConverters(value); }
     }
 
@@ -73,7 +73,7 @@ public class ValmemexJsonSerializerSettings : JsonSerializerSettings
     {
         // Order matters because Json.NET uses the first converter that accepts a type.
         // LaxPropertyNameMatchingConverter accepts almost every class, so it must stay after the
-        // type-specific converters.
+        // type-specific converters, including those passed in.
         var customconverters = new List<JsonConverter>()
         {
             new JsonVector2Converter(),
@@ -87,7 +87,7 @@ public class ValmemexJsonSerializerSettings : JsonSerializerSettings
             new LaxPropertyNameMatchingConverter(),
         };
         if (list != null)
-            customconverters.AddRange(list);
+            customconverters.InsertRange(0, list);
         base.Converters = customconverters;
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using UnityEngine;
@@ -70,5 +71,26 @@ public class JsonTests
         Assert.Equal(("W", "M", new Vector3(0, 0, 1)), (back.wireframe[0].id, back.wireframe[0].meshes[0].name, face.normal));
         Assert.Equal((1f, 3f, 5f), (face.points[0][0].x, face.points[0][0].z, face.points[0][0].v));
         Assert.Null(back.materials);
+    }
+
+    public class Labelled
+    {
+        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
+        public string Label { get; set; }
+    }
+
+    class LabelConverter : JsonConverter<Labelled>
+    {
+        public override Labelled ReadJson(JsonReader reader, Type objectType, Labelled existingValue, bool hasExistingValue, JsonSerializer serializer) => new Labelled { Label = (string)reader.Value };
+        public override void WriteJson(JsonWriter writer, Labelled value, JsonSerializer serializer) => writer.WriteValue(value.Label);
+    }
+
+    [Fact]
+    public void ArraysUnnamedPropertiesAndGivenConvertersAreRead()
+    {
+        Assert.Equal(new[] { new Vector3(1, 2, 3) }, JsonConvert.DeserializeObject<Vector3[]>("[[1, 2, 3]]", new ValmemexJsonSerializerSettings()));
+        Assert.Equal("a", JsonConvert.DeserializeObject<Labelled>("{ \"LABEL\": \"a\" }", new ValmemexJsonSerializerSettings()).Label);
+        var settings = new ValmemexJsonSerializerSettings { Converters = new List<JsonConverter> { new LabelConverter() } };
+        Assert.Equal("b", JsonConvert.DeserializeObject<Labelled>("\"b\"", settings).Label);
     }
 }
