@@ -26,7 +26,6 @@ public class Advertiser
         profile.AddProperty("Version", Application.version);
         ServiceDiscovery discover = new ServiceDiscovery();
         discover.Advertise(profile);
-        this.Run();
     }
 
     void InitService()
@@ -41,7 +40,7 @@ public class Advertiser
     {
         try
         {
-            HttpListener listener = new HttpListener();
+            using HttpListener listener = new HttpListener();
             listener.Prefixes.Add("http://*:" + this.Port.ToString() + "/");
 
             listener.Start();
@@ -50,41 +49,53 @@ public class Advertiser
             {
                 HttpListenerContext context = await listener.GetContextAsync();
 
-                HttpListenerRequest request = context.Request;
-                HttpListenerResponse response = context.Response;
-
-                if (request.Url.PathAndQuery != "/jsonContent" ||
-                    request.ContentType != "application/json" ||
-                    request.HttpMethod != "POST")
+                // A failed request is logged and closed, with 400 if it was not answered yet; the
+                // listener goes on to the next one.
+                try
                 {
-                    response.StatusCode = 400;
+                    HttpListenerRequest request = context.Request;
+                    HttpListenerResponse response = context.Response;
+
+                    if (request.Url.PathAndQuery != "/jsonContent" ||
+                        request.ContentType?.Split(';')[0] != "application/json" ||
+                        request.HttpMethod != "POST")
+                    {
+                        response.StatusCode = 400;
+                        response.ContentLength64 = 0;
+                        response.OutputStream.Close();
+
+                        continue;
+                    }
+
+                    Stream inputStream = request.InputStream;
+                    string encoding = request.Headers["Content-Encoding"];
+                    if (encoding != null && encoding.ToString().ToLower().Contains("gzip"))
+                    {
+                        inputStream = new System.IO.Compression.GZipStream(inputStream, System.IO.Compression.CompressionMode.Decompress);
+                    }
+
+                    string json = new StreamReader(inputStream).ReadToEnd();
+
+                    response.StatusCode = 200;
                     response.ContentLength64 = 0;
                     response.OutputStream.Close();
 
-                    continue;
+                    if (OnLoad != null)
+                    {
+                        OnLoad(json);
+                    }
                 }
-
-                Stream inputStream = request.InputStream;
-                string encoding = request.Headers["Content-Encoding"];
-                if (encoding != null && encoding.ToString().ToLower().Contains("gzip"))
+                catch (Exception e)
                 {
-                    inputStream = new System.IO.Compression.GZipStream(inputStream, System.IO.Compression.CompressionMode.Decompress);
-                }
-
-                string json = new StreamReader(inputStream).ReadToEnd();
-
-                response.StatusCode = 200;
-                response.ContentLength64 = 0;
-                response.OutputStream.Close();
-
-                if (OnLoad != null)
-                {
-                    OnLoad(json);
+                    Debug.LogException(e);
+                    try { context.Response.StatusCode = 400; } catch (ObjectDisposedException) { }
+                    context.Response.Abort();
                 }
             }
         }
-        catch (Exception)
+        catch (Exception e)
         {
+            Debug.LogException(e);
         }
     }
 }

@@ -11,7 +11,7 @@ using Xunit;
 
 public class NetworkTests
 {
-    static readonly HttpClient client = new HttpClient();
+    static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
     const string Address = "http://127.0.0.1:9649/";
 
     /// <summary>Sends until the viewer listens; its status code.</summary>
@@ -41,13 +41,16 @@ public class NetworkTests
         HttpStatusCode plain = 0, compressed = 0;
         var output = Host.Run(new string[0], type =>
         {
-            plain = Send(HttpMethod.Post, "jsonContent", Json(model));
+            plain = Send(HttpMethod.Post, "jsonContent", Json(model, "application/json; charset=utf-8"));
             type("wait 1");
             type("print");
             using var mdns = MeaMod.DNS.Multicast.ServiceDiscovery.Loopback();
             mdns.AnswerReceived += (s, e) => answers += string.Join("\n", e.Message.Answers.Concat(e.Message.AdditionalRecords));
-            mdns.SendQuery("_rpsviewer._tcp.local", type: DnsType.PTR);
-            Thread.Sleep(1500);
+            for (int i = 0; i < 10 && !answers.Contains("Version=1.0"); i++)
+            {
+                mdns.SendQuery("_rpsviewer._tcp.local", type: DnsType.PTR);
+                Thread.Sleep(1500);
+            }
             var gzipped = Json(zipped.ToArray());
             gzipped.Headers.ContentEncoding.Add("gzip");
             compressed = Send(HttpMethod.Post, "jsonContent", gzipped);
@@ -66,9 +69,12 @@ public class NetworkTests
     public void AnythingButAJsonPostIsRefused()
     {
         var body = File.ReadAllBytes(Host.Resource("example.json"));
-        var codes = new HttpStatusCode[3];
+        var codes = new HttpStatusCode[4];
         var print = Host.LastPrint(Host.Run(new string[0], type =>
         {
+            var broken = Json(body);
+            broken.Headers.ContentEncoding.Add("gzip");
+            codes[3] = Send(HttpMethod.Post, "jsonContent", broken);
             codes[0] = Send(HttpMethod.Get, "jsonContent");
             codes[1] = Send(HttpMethod.Post, "model", Json(body));
             codes[2] = Send(HttpMethod.Post, "jsonContent", Json(body, "text/plain"));
