@@ -42,7 +42,7 @@ public static class SunPosition
             Math.Cos(trueObliquityOfTheEcliptic) * Math.Sin(geocentricSunApparentLongitude),
             Math.Cos(geocentricSunApparentLongitude));
 
-        double sunDeclination = Math.Asin(Math.Sin(sunRightAscension) *
+        double sunDeclination = Math.Asin(Math.Sin(geocentricSunApparentLongitude) *
             Math.Sin(trueObliquityOfTheEcliptic));
 
         double observerHourAngle = CorrectAngle(siderealTimeDegrees * Deg2Rad) - sunRightAscension;

@@ -322,7 +322,7 @@ public class Viewer : MonoBehaviour
             // reads next.
             code = ParseCode(code);
 
-            UnityWebRequest www = UnityWebRequest.Get(GetServerPath() + "/api/v2/sharedAsset/" + code + "/data");
+            using UnityWebRequest www = UnityWebRequest.Get(GetServerPath() + "/api/v2/sharedAsset/" + code + "/data");
 
             await www.SendWebRequest();
 
