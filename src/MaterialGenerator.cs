@@ -54,7 +54,8 @@ public class MaterialGenerator
             Debug.LogError("No Lit shader");
         }
 
-        // Slots already generated are skipped, so the first entry for a duplicate slot wins.
+        // Slots already generated are skipped, so the first entry for a duplicate slot wins. An
+        // overlapping generation may have filled the slot meanwhile; the later material replaces it.
         foreach (var mat in model.material_map)
         {
             Material material = null;
@@ -146,7 +147,7 @@ public class MaterialGenerator
                 {
                     material.name = mat.slot;
 
-                    _materials.Add(mat.slot, material);
+                    _materials[mat.slot] = material;
                 }
             }
         }

@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Text;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
+using static JsonModelConverter;
 
 public class AssetTests : IDisposable
 {
@@ -67,9 +70,10 @@ public class AssetTests : IDisposable
         Assert.Equal("Wood", Host.Await(AssetLoader.GetUnityAsset<Material>("Wood-External")).name);
         Assert.Equal("Stone-Internal", Host.Await(AssetLoader.GetUnityAsset<Material>("Stone-Internal")).name);
         Assert.Null(Host.Await(AssetLoader.GetUnityAsset<Material>("Wood-Outside")));
-        var first = AssetLoader.GetUnityAsset<Material>("Tile");
-        Assert.Equal("Tile", Host.Await(AssetLoader.GetUnityAsset<Material>("Tile")).name);
-        Assert.Equal("Tile", Host.Await(first).name);
+        var model = new JsonModel { properties = new Properties { requiredPaks = new List<RequiredPak>() }, material_map = new List<MaterialMap> { new MaterialMap { slot = "S", material = "Tile" } } };
+        var overlapping = Task.WhenAll(new MaterialGenerator().GenerateMaterials(model), new MaterialGenerator().GenerateMaterials(model));
+        Assert.True(Host.Await(overlapping.ContinueWith(t => t.IsCompletedSuccessfully)));
+        Assert.Equal("S", new MaterialGenerator().Materials["S"].name);
     }
 
     [Fact]
