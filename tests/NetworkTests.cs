@@ -41,7 +41,7 @@ public class NetworkTests
         HttpStatusCode plain = 0, compressed = 0;
         var output = Host.Run(new string[0], type =>
         {
-            plain = Send(HttpMethod.Post, "jsonContent", Json(model, "application/json; charset=utf-8"));
+            plain = Send(HttpMethod.Post, "jsonContent", Json(model));
             type("wait 1");
             type("print");
             using var mdns = MeaMod.DNS.Multicast.ServiceDiscovery.Loopback();
